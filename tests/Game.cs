@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The one example host of the test run, driven by its own commands.</summary>
+static class Game
+{
+    static readonly StringWriter output = new StringWriter();
+
+    static Game()
+    {
+        // Each run starts from the default settings, the walker locked.
+        if (Directory.Exists(Path.Combine(AppContext.BaseDirectory, "config"))) Directory.Delete(Path.Combine(AppContext.BaseDirectory, "config"), true);
+        Console.SetOut(output);
+        Host.Start();
+    }
+
+    /// <summary>Runs the commands and gives what the game printed meanwhile.</summary>
+    public static string Run(params string[] commands)
+    {
+        output.GetStringBuilder().Clear();
+        foreach (string command in commands) Host.Run(command);
+        return output.ToString();
+    }
+
+    public static GameObject Find(string name) =>
+        Engine.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).LastOrDefault(g => g.name == name);
+
+    public static int Count(string name) =>
+        Engine.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Count(t => t.gameObject.name == name);
+
+    /// <summary>Starts the host program in a folder of its own, as a user would, and gives its output.</summary>
+    public static string Start(string folder, string input)
+    {
+        var start = new ProcessStartInfo("dotnet", Path.Combine(folder, "example.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
+        using Process process = Process.Start(start);
+        process.StandardInput.Write(input);
+        process.StandardInput.Close();
+        string text = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return text;
+    }
+
+    /// <summary>A copy of the host program's files in a new folder, without its saved settings.</summary>
+    public static string CopyProgram()
+    {
+        string folder = Directory.CreateTempSubdirectory("thundercopter").FullName;
+        foreach (string file in Directory.GetFiles(AppContext.BaseDirectory)) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        return folder;
+    }
+}
