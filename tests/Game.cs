@@ -28,6 +28,9 @@ static class Game
         return output.ToString();
     }
 
+    public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
+        Assert.True(Vector3.Distance(expected, actual) < tolerance, "expected " + expected + ", got " + actual);
+
     public static GameObject Find(string name) =>
         Engine.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).LastOrDefault(g => g.name == name);
 
