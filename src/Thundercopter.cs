@@ -978,7 +978,7 @@ namespace WelleLor
 				if (bottombeamtype.Value == ThunderCopterBottomShotType.Rocket)
 				{
 					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation);
+					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * 3, MonoSingleton<CameraController>.instance.transform.rotation);
 					gameObject.transform.LookAt(bcbeam.hitPosition);
 					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
 					gameObject.GetComponent<Grenade>().rocketSpeed *= 2;
@@ -1007,7 +1007,7 @@ namespace WelleLor
 				if (bottombeamtype.Value == ThunderCopterBottomShotType.Rocket)
 				{
 					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * 3, MonoSingleton<CameraController>.instance.transform.rotation);
+					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation);
 					gameObject.transform.LookAt(bcbeam.hitPosition);
 					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
 					gameObject.GetComponent<Grenade>().rocketSpeed *= 2;

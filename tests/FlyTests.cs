@@ -8,8 +8,6 @@ public class FlyTests
     static bool DoorsOpen() => Thundercopter.heli.GetComponentsInChildren<Door>(true).All(d => d.open);
     static Rigidbody Body() => Thundercopter.heli.GetComponent<Rigidbody>();
 
-    static void Board() => Game.Run("scene Level 0-1", "key Y", "frames 100", "key T", "frames 30");
-
     [Fact]
     public void BoardAndLeave()
     {
@@ -34,7 +32,7 @@ public class FlyTests
     [Fact]
     public void FlyClimbsAtTheSpeedCapThenSinks()
     {
-        Board();
+        Game.Board();
         Game.Run("move 0 1", "frames 50");
         Assert.True(Thundercopter.heli.transform.position.y > 50f);
         Assert.InRange(Body().velocity.magnitude, 60f, 80f);
@@ -48,7 +46,7 @@ public class FlyTests
     [Fact]
     public void InsideRules()
     {
-        Board();
+        Game.Board();
         Assert.Contains("HUD: <color=red>Can't spawn the </color>Helicopter<color=red> while inside it, dumbass</color>", Game.Run("key Y", "frames 1"));
         Game.Run("set Inside of vehicle visible true", "frames 1");
         Assert.Equal("Outdoors", LayerMask.LayerToName(Thundercopter.heli.layer));
@@ -81,7 +79,7 @@ public class FlyTests
     [Fact]
     public void ThrustStopsAtTheCapAndIdleSinks()
     {
-        Board();
+        Game.Board();
         Body().velocity = new Vector3(0, 70, 0);
         Game.Run("move 0 1", "frames 1");
         Assert.Equal(70f - 70f / 40f - 0.1962f, Body().velocity.y, 3);

@@ -31,11 +31,17 @@ static class Game
     public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
         Assert.True(Vector3.Distance(expected, actual) < tolerance, "expected " + expected + ", got " + actual);
 
-    public static GameObject Find(string name) =>
-        Engine.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).LastOrDefault(g => g.name == name);
+    /// <summary>The scene's objects of that name, in the order they were made.</summary>
+    public static GameObject[] All(string name) =>
+        Engine.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).Where(g => g.name == name).ToArray();
 
-    public static int Count(string name) =>
-        Engine.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Count(t => t.gameObject.name == name);
+    public static GameObject Find(string name) => All(name).LastOrDefault();
+
+    public static int Count(string name) => All(name).Length;
+
+    /// <summary>Spawns the vehicle in a new level and boards it.</summary>
+    public static void Board(string type = "Helicopter") =>
+        Run("scene Level 0-1", "set Vechicle type " + type, "key Y", "frames 100", "walk 0 " + (type == "Walker" ? 8 : 0) + " 2", "key T", "frames 30");
 
     /// <summary>Starts the host program in a folder of its own, as a user would, and gives its output.</summary>
     public static string Start(string folder, string input)
