@@ -1227,8 +1227,7 @@ namespace WelleLor
 		private void FireLaser()
 		{
 			GameObject THREE1 = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/lasershoot.prefab"));
-			// Fired from the cannonball arm's muzzle, child 4, not the laser arm at child 2.
-			GameObject LASER = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/laserproj.prefab"), arms.GetChild(4).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
+			GameObject LASER = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/laserproj.prefab"), arms.GetChild(2).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
 			LASER.transform.LookAt(bcbeam.hitPosition);
 			MonoSingleton<CameraController>.instance.CameraShake(1f);
 			harpoonshotdelay = 1f;

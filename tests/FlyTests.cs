@@ -11,7 +11,8 @@ public class FlyTests
     [Fact]
     public void BoardAndLeave()
     {
-        Game.Run("scene Level 0-1", "key Y", "frames 100");
+        Game.Level();
+        Game.Run("key Y", "frames 100");
         Assert.True(DoorsOpen());
 
         Assert.Contains("HUD: Press T to exit", Game.Run("key T", "frames 30"));
@@ -68,7 +69,8 @@ public class FlyTests
     [Fact]
     public void DoorsOpenUpToFiveUnits()
     {
-        Game.Run("scene Level 0-1", "key Y", "frames 100", "walk 20 0 0", "frames 1");
+        Game.Level();
+        Game.Run("key Y", "frames 100", "walk 20 0 0", "frames 1");
         Assert.False(DoorsOpen());
 
         Game.Find("Player").GetComponent<Rigidbody>().isKinematic = true;

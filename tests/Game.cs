@@ -39,9 +39,24 @@ static class Game
 
     public static int Count(string name) => All(name).Length;
 
+    /// <summary>A new level, with the vehicle type chosen.</summary>
+    public static void Level(string type = "Helicopter") => Run("scene Level 0-1", "set Vechicle type " + type);
+
     /// <summary>Spawns the vehicle in a new level and boards it.</summary>
-    public static void Board(string type = "Helicopter") =>
-        Run("scene Level 0-1", "set Vechicle type " + type, "key Y", "frames 100", "walk 0 " + (type == "Walker" ? 8 : 0) + " 2", "key T", "frames 30");
+    public static void Board(string type = "Helicopter")
+    {
+        Level(type);
+        Run("key Y", "frames 100", "walk 0 " + (type == "Walker" ? 8 : 0) + " 2", "key T", "frames 30");
+    }
+
+    /// <summary>Unlocks the walker the only way there is: by walking into its pickup in Level 7-2.</summary>
+    public static void Unlock()
+    {
+        if (WelleLor.Thundercopter.hasthundermech.Value) return;
+        Run("scene Level 7-2", "frames 1");
+        Vector3 p = WelleLor.Thundercopter.tmpickup.transform.position;
+        Run(FormattableString.Invariant($"walk {p.x} {p.y} {p.z}"), "frames 1");
+    }
 
     /// <summary>Starts the host program in a folder of its own, as a user would, and gives its output.</summary>
     public static string Start(string folder, string input)

@@ -6,6 +6,13 @@ using Xunit;
 
 public class LoadTests
 {
+    static readonly string[] Defaults =
+    {
+        "Enter/Exit key: T", "Spawn key: Y", "Inside of vehicle visible: False", "Spawn Thundercopter: [SPAWN]",
+        "Kill Thundercopter: [DESTROY]", "Thundercopter railcannon shot type: Electric",
+        "Thundercopter machinegun shot type: Hitscan", "Vechicle type: Helicopter", "Ability type: Harpoon", "Ability key: E",
+    };
+
     [Fact]
     public void PluginLoadsBundleSettingsAndPatch()
     {
@@ -14,13 +21,7 @@ public class LoadTests
         Assert.Equal(10, Thundercopter.tmbundle.GetAllAssetNames().Length);
         Assert.Contains("assets/formods/thundermechroomprefab/sounds/tmechcantuseability.prefab", Thundercopter.tmbundle.GetAllAssetNames());
         Assert.Equal("stairs", Thundercopter.tmroom.name);
-        string[] expected =
-        {
-            "Enter/Exit key: T", "Spawn key: Y", "Inside of vehicle visible: False", "Spawn Thundercopter: [SPAWN]",
-            "Kill Thundercopter: [DESTROY]", "Thundercopter railcannon shot type: Electric",
-            "Thundercopter machinegun shot type: Hitscan", "Vechicle type: Helicopter", "Ability type: Harpoon", "Ability key: E",
-        };
-        Assert.Equal(expected, menu.Split('\n', System.StringSplitOptions.RemoveEmptyEntries));
+        Assert.Equal(Defaults.Select(d => d.Split(':')[0]), menu.Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Select(d => d.Split(':')[0]));
         Patches patches = Harmony.GetPatchInfo(typeof(BeamgunBeam).GetMethod("Update", AccessTools.all));
         Assert.Equal(PluginInfo.PLUGIN_GUID, patches.Prefixes.Single().owner);
     }
@@ -30,9 +31,10 @@ public class LoadTests
     {
         string folder = Game.CopyProgram();
 
-        string first = Game.Start(folder, "set Spawn key U\nset Spawn key 7\nset Spawn keys U\nquit\n");
+        string first = Game.Start(folder, "menu\nset Spawn key U\nset Spawn key 7\nset Spawn keys U\nquit\n");
         string second = Game.Start(folder, "menu\n");
 
+        Assert.All(Defaults, line => Assert.Contains(line + "\n", first));
         Assert.Contains("\"Spawn key\" has no value \"7\".", first);
         Assert.Contains("No setting named \"Spawn keys\".", first);
         Assert.Contains("Spawn key: U", second);

@@ -8,7 +8,8 @@ public class SpawnTests
     [Fact]
     public void SpawnFallsToTheGroundAndRespawnMovesIt()
     {
-        Game.Run("scene Level 0-1", "key Y", "frames 1");
+        Game.Level();
+        Game.Run("key Y", "frames 1");
         Assert.Equal("Helicopter", Thundercopter.heli.name);
         Assert.Equal(new Vector3(0, 6, 0), Thundercopter.heli.transform.position);
 
@@ -24,7 +25,8 @@ public class SpawnTests
     [Fact]
     public void KillPlaysTheDeathSequenceThenCoolsDown()
     {
-        Game.Run("scene Level 0-1", "key Y", "frames 1");
+        Game.Level();
+        Game.Run("key Y", "frames 1");
         GameObject heli = Thundercopter.heli;
 
         Game.Run("press Kill Thundercopter", "frames 49");
@@ -45,7 +47,7 @@ public class SpawnTests
     [Fact]
     public void CooldownMessageRoundsTheTimeLeft()
     {
-        Game.Run("scene Level 0-1");
+        Game.Level();
         Thundercopter.helispawndelay = 6.6f;
 
         Assert.Contains("Please wait 7 more seconds", Game.Run("key Y", "frames 1"));
@@ -54,7 +56,8 @@ public class SpawnTests
     [Fact]
     public void OnlyANewActiveSceneClearsTheVehicle()
     {
-        Game.Run("scene Level 0-1", "key Y", "frames 1");
+        Game.Level();
+        Game.Run("key Y", "frames 1");
         SceneManager.LoadScene("Overlay", LoadSceneMode.Additive);
         Assert.True(Thundercopter.heli);
 
