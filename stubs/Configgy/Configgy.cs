@@ -15,23 +15,15 @@ namespace Configgy
     [AttributeUsage(AttributeTargets.Field)]
     public class ConfiggableAttribute : Attribute
     {
-        public string Path { get; }
         public string DisplayName { get; }
-        public int OrderInList { get; }
-        public string Description { get; }
 
-        public ConfiggableAttribute(string path = "", string displayName = null, int orderInList = 0, string description = null)
-        {
-            Path = path;
+        public ConfiggableAttribute(string path = "", string displayName = null, int orderInList = 0, string description = null) =>
             DisplayName = displayName;
-            OrderInList = orderInList;
-            Description = description;
-        }
     }
 
     public interface IConfigElement
     {
-        void BindConfig(ConfigBuilder builder, string key, ConfiggableAttribute attribute);
+        void BindConfig(ConfigBuilder builder, ConfiggableAttribute attribute);
         void BuildElement(RectTransform page);
     }
 
@@ -74,7 +66,7 @@ namespace Configgy
                     var attribute = field.GetCustomAttribute<ConfiggableAttribute>();
                     if (attribute == null || field.GetValue(null) is not IConfigElement element) continue;
                     string key = type.FullName + "." + field.Name;
-                    element.BindConfig(this, key, attribute);
+                    element.BindConfig(this, attribute);
                     if (saved.TryGetValue(key, out string text) && element is IValueText value) value.Load(text);
                     elements.Add((key, element));
                     element.BuildElement(page);
@@ -142,7 +134,7 @@ namespace Configgy
             catch (Exception) { return false; }
         }
 
-        public void BindConfig(ConfigBuilder builder, string key, ConfiggableAttribute attribute)
+        public void BindConfig(ConfigBuilder builder, ConfiggableAttribute attribute)
         {
             this.builder = builder;
             Config = attribute;
@@ -197,8 +189,9 @@ namespace Configgy
 
         protected override bool TryParse(string text, out T parsed)
         {
-            parsed = values.FirstOrDefault(v => v.ToString() == text);
-            return values.Any(v => v.ToString() == text);
+            int i = Array.FindIndex(values, v => v.ToString() == text);
+            parsed = i >= 0 ? values[i] : default;
+            return i >= 0;
         }
 
         protected override void BuildElementCore(ConfiggableAttribute configgable, RectTransform rect) => AddControl(configgable, rect);
@@ -217,7 +210,7 @@ namespace Configgy
             this.label = label;
         }
 
-        public void BindConfig(ConfigBuilder builder, string key, ConfiggableAttribute attribute) => config = attribute;
+        public void BindConfig(ConfigBuilder builder, ConfiggableAttribute attribute) => config = attribute;
 
         public void BuildElement(RectTransform page)
         {

@@ -73,7 +73,6 @@ namespace UnityEngine
     {
         readonly Dictionary<int, Vector3> points = new Dictionary<int, Vector3>();
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points.TryGetValue(index, out Vector3 p) ? p : Vector3.zero;
     }
 
     public class Material : Object { }

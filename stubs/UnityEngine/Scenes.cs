@@ -47,8 +47,5 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-    public class TextMeshProUGUI : UnityEngine.Behaviour
-    {
-        public string text;
-    }
+    public class TextMeshProUGUI : UnityEngine.Behaviour { }
 }
