@@ -39,6 +39,13 @@ static class Game
 
     public static int Count(string name) => All(name).Length;
 
+    public static string Walk(Vector3 p) => Run(FormattableString.Invariant($"walk {p.x} {p.y} {p.z}"), "frames 1");
+
+    /// <summary>The invisible aiming beam under the camera, the first beam made.</summary>
+    public static BeamgunBeam AimBeam => All("BeamgunBeam(Clone)")[0].GetComponent<BeamgunBeam>();
+
+    public static T Prefab<T>(string key) => WelleLor.Thundercopter.Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/" + key).GetComponent<T>();
+
     /// <summary>A new level, with the vehicle type chosen.</summary>
     public static void Level(string type = "Helicopter") => Run("scene Level 0-1", "set Vechicle type " + type);
 
@@ -54,8 +61,7 @@ static class Game
     {
         if (WelleLor.Thundercopter.hasthundermech.Value) return;
         Run("scene Level 7-2", "frames 1");
-        Vector3 p = WelleLor.Thundercopter.tmpickup.transform.position;
-        Run(FormattableString.Invariant($"walk {p.x} {p.y} {p.z}"), "frames 1");
+        Walk(WelleLor.Thundercopter.tmpickup.transform.position);
     }
 
     /// <summary>Starts the host program in a folder of its own, as a user would, and gives its output.</summary>

@@ -8,11 +8,9 @@ public class GunTests
     static Transform Heli => Thundercopter.heli.transform;
     static Vector3 Right(float up = 0) => Heli.position + Heli.right * 3 + Heli.up * up;
     static Vector3 Left(float up = 0) => Heli.position - Heli.right * 3 + Heli.up * up;
-    static BeamgunBeam AimBeam => Game.All("BeamgunBeam(Clone)")[0].GetComponent<BeamgunBeam>();
-    static T Prefab<T>(string key) => Thundercopter.Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/" + key).GetComponent<T>();
 
     static void FacesAim(GameObject shot) =>
-        Assert.True(Vector3.Distance(shot.transform.forward, (AimBeam.hitPosition - shot.transform.position).normalized) < 0.15f);
+        Assert.True(Vector3.Distance(shot.transform.forward, (Game.AimBeam.hitPosition - shot.transform.position).normalized) < 0.15f);
 
     [Fact]
     public void BottomGunsFireRightThenLeft()
@@ -36,8 +34,8 @@ public class GunTests
         GameObject[] pellets = Game.All("Shotgun Projectile(Clone)");
         Assert.Equal(24, pellets.Length);
         Assert.All(pellets, p => Game.Near(Right(), p.transform.position));
-        Assert.All(pellets, p => Assert.Equal(2 * Prefab<Projectile>("Shotgun Projectile.prefab").speed, p.GetComponent<Projectile>().speed));
-        Assert.All(pellets, p => Assert.Equal(2 * Prefab<Projectile>("Shotgun Projectile.prefab").maxSpeed, p.GetComponent<Projectile>().maxSpeed));
+        Assert.All(pellets, p => Assert.Equal(2 * Game.Prefab<Projectile>("Shotgun Projectile.prefab").speed, p.GetComponent<Projectile>().speed));
+        Assert.All(pellets, p => Assert.Equal(2 * Game.Prefab<Projectile>("Shotgun Projectile.prefab").maxSpeed, p.GetComponent<Projectile>().maxSpeed));
         Assert.True(Game.Find("ShotgunMuzzleFlash(Clone)").GetComponent<AudioSource>().isPlaying);
         Game.Run("frames 13");
         Assert.All(Game.All("Shotgun Projectile(Clone)").Skip(24), p => Game.Near(Left(), p.transform.position));
@@ -47,7 +45,7 @@ public class GunTests
         GameObject rocket = Game.Find("Rocket(Clone)");
         Game.Near(Right(), rocket.transform.position);
         FacesAim(rocket);
-        Assert.Equal(2 * Prefab<Grenade>("Rocket.prefab").rocketSpeed, rocket.GetComponent<Grenade>().rocketSpeed);
+        Assert.Equal(2 * Game.Prefab<Grenade>("Rocket.prefab").rocketSpeed, rocket.GetComponent<Grenade>().rocketSpeed);
         Assert.Same(Thundercopter.Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab"), rocket.GetComponent<Grenade>().harmlessExplosion);
         Game.Run("release fire1");
     }
@@ -84,12 +82,12 @@ public class GunTests
         Game.Board();
         Transform camera = CameraController.instance.transform;
         Game.Run("look 60 0", "frames 1");
-        Assert.Equal(0f, AimBeam.hitPosition.y, 3);
-        Assert.True(AimBeam.hitPosition.z > camera.position.z);
+        Assert.Equal(0f, Game.AimBeam.hitPosition.y, 3);
+        Assert.True(Game.AimBeam.hitPosition.z > camera.position.z);
 
         // No hit: 1000 along the camera's forward.
         Game.Run("look -30 0", "frames 1");
-        Game.Near(camera.position + camera.forward * 1000f, AimBeam.hitPosition, 0.1f);
+        Game.Near(camera.position + camera.forward * 1000f, Game.AimBeam.hitPosition, 0.1f);
     }
 
     [Fact]
@@ -100,7 +98,7 @@ public class GunTests
         GameObject prefab = Thundercopter.Fetch<GameObject>("Assets/Prefabs/Unused/BeamgunBeam.prefab");
         BeamgunBeam elsewhere = Object.Instantiate(prefab, new Vector3(0, 5, 0), Quaternion.identity).GetComponent<BeamgunBeam>();
         BeamgunBeam untagged = Object.Instantiate(prefab, camera.position, camera.rotation, camera).GetComponent<BeamgunBeam>();
-        foreach (BeamgunBeam beam in new[] { elsewhere, untagged, AimBeam }) beam.playerDamageCooldown = 1f;
+        foreach (BeamgunBeam beam in new[] { elsewhere, untagged, Game.AimBeam }) beam.playerDamageCooldown = 1f;
 
         Game.Run("frames 1");
 
@@ -108,7 +106,7 @@ public class GunTests
         Assert.Equal(0.98f, elsewhere.playerDamageCooldown, 3);
         Game.Near(camera.position + camera.forward * 100f, untagged.hitPosition);
         Assert.Equal(1f, untagged.playerDamageCooldown);
-        Assert.Equal(1f, AimBeam.playerDamageCooldown);
-        Game.Near(camera.position + camera.forward * 1000f, AimBeam.hitPosition, 0.1f);
+        Assert.Equal(1f, Game.AimBeam.playerDamageCooldown);
+        Game.Near(camera.position + camera.forward * 1000f, Game.AimBeam.hitPosition, 0.1f);
     }
 }

@@ -10,8 +10,6 @@ public class WalkerTests
     static Rigidbody Legs => Thundercopter.legs.GetComponent<Rigidbody>();
     static GameObject Arm(string name) => Thundercopter.heli.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
     static Vector3 Muzzle(string arm) => Arm(arm).transform.GetChild(0).position;
-    static BeamgunBeam AimBeam => Game.All("BeamgunBeam(Clone)")[0].GetComponent<BeamgunBeam>();
-    static T Prefab<T>(string key) => Thundercopter.Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/" + key).GetComponent<T>();
 
     static string Locked(params string[] commands)
     {
@@ -29,8 +27,7 @@ public class WalkerTests
         GameObject pickup = Game.Find("thundermech_unlockable(Clone)");
         Assert.Same(room.transform, pickup.transform.parent);
 
-        Vector3 p = pickup.transform.position;
-        Assert.Contains("HUD: <color=green>You have now unlocked Thundermech.</color>", Game.Run(FormattableString.Invariant($"walk {p.x} {p.y} {p.z}"), "frames 1"));
+        Assert.Contains("HUD: <color=green>You have now unlocked Thundermech.</color>", Game.Walk(pickup.transform.position));
         Assert.False(pickup);
         Assert.Contains("WelleLor.Thundercopter.hasthundermech=True", File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "config", PluginInfo.PLUGIN_GUID + ".txt")));
 
@@ -55,7 +52,7 @@ public class WalkerTests
         GameObject pickup = Thundercopter.tmpickup;
         GameObject other = UnityEngine.Object.Instantiate(pickup, pickup.transform.position + new Vector3(0, 0, -20), Quaternion.identity);
 
-        Game.Run(FormattableString.Invariant($"walk {other.transform.position.x} {other.transform.position.y} {other.transform.position.z}"), "frames 1");
+        Game.Walk(other.transform.position);
 
         Assert.True(Thundercopter.hasthundermech.Value);
         Assert.False(other);
@@ -119,7 +116,7 @@ public class WalkerTests
         Assert.Equal(1, Game.Count("Explosion Gutterman(Clone)"));
         Assert.Equal(1, Game.Count("BreakParticleBig(Clone)"));
         PhysicalShockwave wave = Game.Find("PhysicalShockwaveHarmless(Clone)").GetComponent<PhysicalShockwave>();
-        Assert.Equal((50f, 2 * Prefab<PhysicalShockwave>("PhysicalShockwaveHarmless.prefab").speed), (wave.maxSize, wave.speed));
+        Assert.Equal((50f, 2 * Game.Prefab<PhysicalShockwave>("PhysicalShockwaveHarmless.prefab").speed), (wave.maxSize, wave.speed));
         Assert.True(Legs.isKinematic);
         Assert.True(NewMovement.instance.boostCharge < 300f / 50f);
 
@@ -169,7 +166,7 @@ public class WalkerTests
         Arm("CannonballArm").transform.GetChild(0).localPosition = new Vector3(0, 0, 3);
         Game.Run("set Ability type Cannonball", "frames 100", "key E", "frames 1");
         Cannonball ball = Game.Find("Cannonball(Clone)").GetComponent<Cannonball>();
-        Assert.Equal((3 * Prefab<Cannonball>("Cannonball.prefab").damage, 0, true), (ball.damage, ball.maxBounces, ball.hasBounced));
+        Assert.Equal((3 * Game.Prefab<Cannonball>("Cannonball.prefab").damage, 0, true), (ball.damage, ball.maxBounces, ball.hasBounced));
         Game.Near(Muzzle("CannonballArm"), ball.transform.position, 5f);
         // A second later the charge is not yet full: it needs exactly 300.
         Game.Run("frames 50", "key E", "frames 1");
@@ -181,6 +178,6 @@ public class WalkerTests
         Assert.Equal(1, Game.Count("lasershoot(Clone)"));
         Assert.True(Arm("LaserArm").activeSelf);
         Game.Near(Muzzle("LaserArm"), laser.transform.position);
-        Game.Near((AimBeam.hitPosition - laser.transform.position).normalized, laser.transform.forward);
+        Game.Near((Game.AimBeam.hitPosition - laser.transform.position).normalized, laser.transform.forward);
     }
 }

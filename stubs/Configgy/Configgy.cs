@@ -32,6 +32,13 @@ namespace Configgy
     {
         public string text;
         public Func<string, bool> change;
+
+        internal static ConfigControl Add(RectTransform page, string label)
+        {
+            var control = new GameObject(label, (UnityEngine.SceneManagement.Scene)null);
+            control.transform.SetParentRaw(page);
+            return (ConfigControl)control.Add(new ConfigControl());
+        }
     }
 
     public class ConfigBuilder
@@ -148,9 +155,7 @@ namespace Configgy
         // The built-in elements' control: it shows the value and takes a new one by name.
         protected void AddControl(ConfiggableAttribute configgable, RectTransform rect)
         {
-            var control = new GameObject(configgable.DisplayName, (UnityEngine.SceneManagement.Scene)null);
-            control.transform.SetParentRaw(rect);
-            Control = (ConfigControl)control.Add(new ConfigControl());
+            Control = ConfigControl.Add(rect, configgable.DisplayName);
             Control.change = text =>
             {
                 if (!TryParse(text, out T parsed)) return false;
@@ -214,9 +219,9 @@ namespace Configgy
 
         public void BuildElement(RectTransform page)
         {
-            var control = new GameObject(config.DisplayName, (UnityEngine.SceneManagement.Scene)null);
-            control.transform.SetParentRaw(page);
-            control.Add(new ConfigControl { text = "[" + (label ?? config.DisplayName) + "]", change = _ => { action(); return true; } });
+            ConfigControl control = ConfigControl.Add(page, config.DisplayName);
+            control.text = "[" + (label ?? config.DisplayName) + "]";
+            control.change = _ => { action(); return true; };
         }
     }
 }
