@@ -828,8 +828,7 @@ namespace WelleLor
 					leg.transform.localRotation = Quaternion.Euler(0, 0, 90f);
 				}
 			}
-			// The loop runs only with i = 0, so only the left light at x = -0.6 is built.
-			for (int i = 0; i < 1; i++)
+			for (int i = 0; i < 2; i++)
 			{
 				if (i == 1)
 				{

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WelleLor;
@@ -12,6 +13,7 @@ public class SpawnTests
         Game.Run("key Y", "frames 1");
         Assert.Equal("Helicopter", Thundercopter.heli.name);
         Assert.Equal(new Vector3(0, 6, 0), Thundercopter.heli.transform.position);
+        Assert.Equal(new[] { -0.6f, 0.6f }, Thundercopter.heli.GetComponentsInChildren<Light>(true).Select(l => l.transform.localPosition.x));
 
         string output = Game.Run("frames 100", "walk 10 0 10", "press Spawn Thundercopter", "frames 1");
 

@@ -101,9 +101,6 @@ namespace UnityEngine
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, SceneManager.active) { }
 
-        public GameObject(string name, params Type[] components)
-            : this(name, SceneManager.active, components.Contains(typeof(RectTransform)) ? new RectTransform() : null) { }
-
         // The scene is the root's: a child follows its parent's.
         internal Scene Scene => transform.root.gameObject.scene;
 
