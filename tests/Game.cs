@@ -15,7 +15,8 @@ static class Game
     static Game()
     {
         // Each run starts from the default settings, the walker locked.
-        if (Directory.Exists(Path.Combine(AppContext.BaseDirectory, "config"))) Directory.Delete(Path.Combine(AppContext.BaseDirectory, "config"), true);
+        string config = Path.Combine(AppContext.BaseDirectory, "config");
+        if (Directory.Exists(config)) Directory.Delete(config, true);
         Console.SetOut(output);
         Host.Start();
     }

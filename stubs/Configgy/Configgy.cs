@@ -149,11 +149,8 @@ namespace Configgy
 
         public void BuildElement(RectTransform page) => BuildElementCore(Config, page);
 
-        protected abstract void BuildElementCore(ConfiggableAttribute configgable, RectTransform rect);
-        protected abstract void RefreshElementValueCore();
-
         // The built-in elements' control: it shows the value and takes a new one by name.
-        protected void AddControl(ConfiggableAttribute configgable, RectTransform rect)
+        protected virtual void BuildElementCore(ConfiggableAttribute configgable, RectTransform rect)
         {
             Control = ConfigControl.Add(rect, configgable.DisplayName);
             Control.change = text =>
@@ -165,7 +162,7 @@ namespace Configgy
             RefreshElementValueCore();
         }
 
-        protected void ShowValue()
+        protected virtual void RefreshElementValueCore()
         {
             if (Control != null) Control.text = value.ToString();
         }
@@ -174,15 +171,11 @@ namespace Configgy
     public class ConfigKeybind : ConfigValueElement<KeyCode>
     {
         public ConfigKeybind(KeyCode defaultValue) : base(defaultValue) { }
-        protected override void BuildElementCore(ConfiggableAttribute configgable, RectTransform rect) => AddControl(configgable, rect);
-        protected override void RefreshElementValueCore() => ShowValue();
     }
 
     public class ConfigToggle : ConfigValueElement<bool>
     {
         public ConfigToggle(bool defaultValue) : base(defaultValue) { }
-        protected override void BuildElementCore(ConfiggableAttribute configgable, RectTransform rect) => AddControl(configgable, rect);
-        protected override void RefreshElementValueCore() => ShowValue();
     }
 
     /// <summary>A choice among the given values; the first is the default.</summary>
@@ -198,9 +191,6 @@ namespace Configgy
             parsed = i >= 0 ? values[i] : default;
             return i >= 0;
         }
-
-        protected override void BuildElementCore(ConfiggableAttribute configgable, RectTransform rect) => AddControl(configgable, rect);
-        protected override void RefreshElementValueCore() => ShowValue();
     }
 
     public class ConfigButton : IConfigElement
