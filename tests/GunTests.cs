@@ -34,8 +34,8 @@ public class GunTests
         GameObject[] pellets = Game.All("Shotgun Projectile(Clone)");
         Assert.Equal(24, pellets.Length);
         Assert.All(pellets, p => Game.Near(Right(), p.transform.position));
-        Assert.All(pellets, p => Assert.Equal(2 * Game.Prefab<Projectile>("Shotgun Projectile.prefab").speed, p.GetComponent<Projectile>().speed));
-        Assert.All(pellets, p => Assert.Equal(2 * Game.Prefab<Projectile>("Shotgun Projectile.prefab").maxSpeed, p.GetComponent<Projectile>().maxSpeed));
+        Projectile stock = Game.Prefab<Projectile>("Shotgun Projectile.prefab");
+        Assert.All(pellets, p => Assert.Equal((2 * stock.speed, 2 * stock.maxSpeed), (p.GetComponent<Projectile>().speed, p.GetComponent<Projectile>().maxSpeed)));
         Assert.True(Game.Find("ShotgunMuzzleFlash(Clone)").GetComponent<AudioSource>().isPlaying);
         Game.Run("frames 13");
         Assert.All(Game.All("Shotgun Projectile(Clone)").Skip(24), p => Game.Near(Left(), p.transform.position));

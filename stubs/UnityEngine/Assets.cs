@@ -90,8 +90,10 @@ namespace UnityEngine.AddressableAssets
             GameObject asset = catalog.FirstOrDefault(a => a.key == key).asset ?? throw new KeyNotFoundException("InvalidKeyException: no addressable asset " + key);
             if (asset is T found) return new AsyncOperationHandle<T>(found);
             if (!others.TryGetValue(key, out Object blank))
+            {
                 others[key] = blank = (Object)Activator.CreateInstance(typeof(T), true);
-            blank.name = key;
+                blank.name = key;
+            }
             return new AsyncOperationHandle<T>((T)(object)blank);
         }
     }

@@ -36,7 +36,7 @@ namespace UnityEngine
         {
             var map = new Dictionary<Object, Object>();
             GameObject copy = Copy(Root(original), map);
-            copy.name = Root(original).name + "(Clone)";
+            copy.name += "(Clone)";
             copy.transform.SetParentRaw(parent);
             copy.transform.position = position;
             copy.transform.rotation = rotation;
