@@ -103,8 +103,10 @@ public static class Host
     {
         GameObject g = t.gameObject;
         Rigidbody body = g.GetComponent<Rigidbody>();
+        Light light = g.GetComponent<Light>();
         Console.WriteLine(indent + g.name + " at " + t.position + " on " + LayerMask.LayerToName(g.layer)
-            + (g.activeSelf ? "" : " inactive") + (body ? " velocity " + body.velocity : ""));
+            + (g.activeSelf ? "" : " inactive") + (body ? " velocity " + body.velocity : "")
+            + (light ? " " + light.type + " light, spot angle " + light.spotAngle + ", range " + light.range + ", intensity " + light.intensity : ""));
         foreach (Transform child in t) Show(child, indent + "  ");
     }
 
