@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
@@ -72,6 +73,7 @@ namespace WelleLor
 		private static float heliupdown;
 
 		private static bool canchangeplayer;
+		private static List<GameObject> hiddenweapons = new List<GameObject>();
 
 		private static int beamsleft;
 		private static float beamtimer;
@@ -149,7 +151,7 @@ namespace WelleLor
 				tmbundle = AssetBundle.LoadFromFile(Path.Combine(text, "thundermechroomprefab"));
 				Log("Got bundle " + tmbundle, 1);
 			}
-			if (tmroom == null)
+			if (tmroom == null && tmbundle != null)
 			{
 				for (int i = 0; i < tmbundle.GetAllAssetNames().Length; i++)
 				{
@@ -516,11 +518,16 @@ namespace WelleLor
 						cansendhudtip = true;
 					}
 					// The player body is kept kinematic and welded to the vehicle each frame, and
-					// all weapon children are hidden. canchangeplayer stays true so that the block
-					// after exit restores physics exactly once.
+					// all weapon children are hidden, the shown ones kept in hiddenweapons.
+					// canchangeplayer stays true so that the block after exit restores physics and
+					// shows those weapons again exactly once.
 					MonoSingleton<NewMovement>.instance.GetComponent<Rigidbody>().isKinematic = true;
 					for (int i = 0; i < MonoSingleton<GunControl>.instance.transform.childCount; i++)
 					{
+						if (MonoSingleton<GunControl>.instance.transform.GetChild(i).gameObject.activeSelf)
+						{
+							hiddenweapons.Add(MonoSingleton<GunControl>.instance.transform.GetChild(i).gameObject);
+						}
 						MonoSingleton<GunControl>.instance.transform.GetChild(i).gameObject.SetActive(false);
 					}
 					canchangeplayer = true;
@@ -677,11 +684,20 @@ namespace WelleLor
 				}
 			}
 			// This runs once after leaving, or after a scene reset: it returns physics to the
-			// player and turns the vehicle to face the player's heading. Clearing the flag keeps
-			// it from overriding the player every frame.
+			// player, shows the weapons hidden while driving (those of an unloaded scene are gone)
+			// and turns the vehicle to face the player's heading. Clearing the flag keeps it from
+			// overriding the player every frame.
 			if (canchangeplayer && !inheli)
 			{
 				MonoSingleton<NewMovement>.instance.GetComponent<Rigidbody>().isKinematic = false;
+				foreach (GameObject weapon in hiddenweapons)
+				{
+					if (weapon != null)
+					{
+						weapon.SetActive(true);
+					}
+				}
+				hiddenweapons.Clear();
 				if (heli != null)
 				{
 					heli.transform.rotation = MonoSingleton<NewMovement>.instance.transform.rotation;

@@ -12,6 +12,7 @@ public class FlyTests
     public void BoardAndLeave()
     {
         Game.Level();
+        Game.Find("Shotgun").SetActive(false);
         Game.Run("key Y", "frames 100");
         Assert.True(DoorsOpen());
 
@@ -25,6 +26,8 @@ public class FlyTests
         Game.Run("look 0 90", "frames 1", "key T", "frames 2");
         Assert.False(Thundercopter.inheli);
         Assert.False(Game.Find("Player").GetComponent<Rigidbody>().isKinematic);
+        Assert.True(Game.Find("Revolver").activeSelf);
+        Assert.False(Game.Find("Shotgun").activeSelf);
         Assert.Equal("Outdoors", LayerMask.LayerToName(Thundercopter.heli.layer));
         Game.Near(Vector3.up, Thundercopter.heli.transform.up);
         Assert.Single(Game.Run("frames 50").Split("HUD: Press T to enter")[1..]);
