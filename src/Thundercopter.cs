@@ -140,7 +140,7 @@ namespace WelleLor
 		/// </summary>
 		public void Awake()
         {
-			ConfigBuilder = new ConfigBuilder("telvora.thundercopter", "Thundercopter");
+			ConfigBuilder = new ConfigBuilder(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME);
 
 			ConfigBuilder.Build();
 			ConfigBuilder.GetConfigElements();
@@ -173,7 +173,7 @@ namespace WelleLor
 
 		public void Start()
         {
-			Harmony harmony = new Harmony("telvora.thundercopter");
+			Harmony harmony = new Harmony(PluginInfo.PLUGIN_GUID);
 			harmony.PatchAll();
 
 			inheli = false;
