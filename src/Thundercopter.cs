@@ -52,13 +52,11 @@ namespace WelleLor
 		public static ConfigBuilder ConfigBuilder { get; private set; }
 		public static T Fetch<T>(string key)
 		{
-			T thisthing = Addressables.LoadAssetAsync<T>(key).WaitForCompletion();
-			return thisthing;
+			return Addressables.LoadAssetAsync<T>(key).WaitForCompletion();
 		}
 		public static T FetchFromBundle<T>(string key) where T : UnityEngine.Object
         {
-			T thisthing = tmbundle.LoadAsset<T>(key);
-			return thisthing;
+			return tmbundle.LoadAsset<T>(key);
 		}
 		public static SpawnMenuSectionReference helisection;
 
@@ -293,10 +291,8 @@ namespace WelleLor
 		public static void SetLayerRecursive(GameObject gobject, string layername)
         {
 			gobject.layer = LayerMask.NameToLayer(layername);
-			foreach (object obj in gobject.transform)
+			foreach (Transform t in gobject.transform)
 			{
-				Transform t = (Transform)obj;
-
 				t.gameObject.layer = LayerMask.NameToLayer(layername);
 				Transform child = t.GetComponentInChildren<Transform>();
 				if (child != null) SetLayerRecursive(t.gameObject, layername);
@@ -1069,7 +1065,7 @@ namespace WelleLor
 				Log("shot", 1);
 				for (int i = 0; i < 24; i++)
 				{
-					Vector3 vector3 = new Vector3((float)UnityEngine.Random.Range(-5, 5), (float)UnityEngine.Random.Range(-5, 5), (float)UnityEngine.Random.Range(-5, 5));
+					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5));
 					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Shotgun Projectile.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(vector3));
 					gameObject.transform.LookAt(bcbeam.hitPosition);
 					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
@@ -1107,8 +1103,7 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = null;
-						gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
 						if (gameObject != null)
 						{
 							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4;
@@ -1124,8 +1119,7 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = null;
-						gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
 						if (gameObject != null)
 						{
 							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4;
@@ -1162,8 +1156,7 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = null;
-						gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
 						if (gameObject != null)
 						{
 							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4;
@@ -1179,8 +1172,7 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = null;
-						gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
 						if (gameObject != null)
 						{
 							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4;
@@ -1212,10 +1204,9 @@ namespace WelleLor
 
 		private void FireHarpoon()
         {
-			GameObject THREE1 = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/TMechHarpoonFire.prefab"));
-			GameObject THREE = UnityEngine.Object.Instantiate(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Harpoon Malicious.prefab"), arms.GetChild(0).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
-			THREE.transform.LookAt(bcbeam.hitPosition);
-			harpoon = THREE;
+			UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/TMechHarpoonFire.prefab"));
+			harpoon = UnityEngine.Object.Instantiate(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Harpoon Malicious.prefab"), arms.GetChild(0).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
+			harpoon.transform.LookAt(bcbeam.hitPosition);
 			harpoon.GetComponent<Rigidbody>().AddForce(harpoon.transform.forward * harpoonforce, ForceMode.VelocityChange);
 			harpoon.GetComponent<Harpoon>().breakEffect = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion Super.prefab");
 			MonoSingleton<CameraController>.instance.CameraShake(0.5f);
@@ -1226,7 +1217,7 @@ namespace WelleLor
 
 		private void FireCannonball()
 		{
-			GameObject THREE1 = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/TMechCannonballFire.prefab"));
+			UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/TMechCannonballFire.prefab"));
 			GameObject THREE = UnityEngine.Object.Instantiate(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Cannonball.prefab"), arms.GetChild(4).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
 			THREE.transform.LookAt(bcbeam.hitPosition);
 			THREE.GetComponent<Rigidbody>().AddForce(THREE.transform.forward * harpoonforce, ForceMode.VelocityChange);
@@ -1241,7 +1232,7 @@ namespace WelleLor
 
 		private void FireLaser()
 		{
-			GameObject THREE1 = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/lasershoot.prefab"));
+			UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/lasershoot.prefab"));
 			GameObject LASER = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/laserproj.prefab"), arms.GetChild(2).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
 			LASER.transform.LookAt(bcbeam.hitPosition);
 			MonoSingleton<CameraController>.instance.CameraShake(1f);
@@ -1440,7 +1431,7 @@ namespace WelleLor
 							}
 							// Impact effects spawn one capsule-height below the legs origin, which
 							// is roughly the foot level.
-							GameObject VG55 = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion Gutterman.prefab"), legs.transform.position + legs.transform.up * -legs.GetComponent<CapsuleCollider>().height, Quaternion.identity);
+							UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion Gutterman.prefab"), legs.transform.position + legs.transform.up * -legs.GetComponent<CapsuleCollider>().height, Quaternion.identity);
 							GameObject VG = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/PhysicalShockwaveHarmless.prefab"), legs.transform.position + legs.transform.up * -legs.GetComponent<CapsuleCollider>().height, Quaternion.identity);
 							VG.GetComponent<PhysicalShockwave>().maxSize = 50;
 							VG.GetComponent<PhysicalShockwave>().speed *= 2;
