@@ -601,8 +601,8 @@ namespace WelleLor
 					}
 					if (beamtimer <= 0f && beamsleft <= 0)
                     {
-						GameObject THREE = UnityEngine.Object.Instantiate(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion Harmless.prefab"), heli.transform.position, heli.transform.rotation);
-						THREE.transform.localScale *= 3;
+						GameObject explosion = UnityEngine.Object.Instantiate(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion Harmless.prefab"), heli.transform.position, heli.transform.rotation);
+						explosion.transform.localScale *= 3;
 						for (int l = 0; l < 6; l++)
 						{
 
@@ -810,14 +810,14 @@ namespace WelleLor
 			// forms a cross.
 			for (int i = 0; i < 4; i++)
 			{
-				GameObject leg = UnityEngine.Object.Instantiate(new GameObject(), blades.transform.position, blades.transform.rotation, blades.transform);
-				leg.AddComponent<SpriteRenderer>();
-				leg.GetComponent<SpriteRenderer>().sprite = Fetch<Sprite>("Assets/Textures/Sprites/muzzleflashwhite.png");
-				leg.GetComponent<SpriteRenderer>().color = new Color(0f, 0f, 0f, 1f);
-				leg.transform.localScale = new Vector3(1f, 0.3f, 1f);
+				GameObject blade = UnityEngine.Object.Instantiate(new GameObject(), blades.transform.position, blades.transform.rotation, blades.transform);
+				blade.AddComponent<SpriteRenderer>();
+				blade.GetComponent<SpriteRenderer>().sprite = Fetch<Sprite>("Assets/Textures/Sprites/muzzleflashwhite.png");
+				blade.GetComponent<SpriteRenderer>().color = new Color(0f, 0f, 0f, 1f);
+				blade.transform.localScale = new Vector3(1f, 0.3f, 1f);
 				if (i >= 2)
 				{
-					leg.transform.localRotation = Quaternion.Euler(0, 0, 90f);
+					blade.transform.localRotation = Quaternion.Euler(0, 0, 90f);
 				}
 
 			}
@@ -830,14 +830,14 @@ namespace WelleLor
 			blades2.transform.localPosition = new Vector3(0f, 3.0218f, -9.4745f);
 			for (int j = 0; j < 4; j++)
 			{
-				GameObject leg = UnityEngine.Object.Instantiate(new GameObject(), blades2.transform.position, blades2.transform.rotation, blades2.transform);
-				leg.AddComponent<SpriteRenderer>();
-				leg.GetComponent<SpriteRenderer>().sprite = Fetch<Sprite>("Assets/Textures/Sprites/muzzleflashwhite.png");
-				leg.GetComponent<SpriteRenderer>().color = new Color(0f, 0f, 0f, 1f);
-				leg.transform.localScale = new Vector3(1f, 0.3f, 1f);
+				GameObject blade = UnityEngine.Object.Instantiate(new GameObject(), blades2.transform.position, blades2.transform.rotation, blades2.transform);
+				blade.AddComponent<SpriteRenderer>();
+				blade.GetComponent<SpriteRenderer>().sprite = Fetch<Sprite>("Assets/Textures/Sprites/muzzleflashwhite.png");
+				blade.GetComponent<SpriteRenderer>().color = new Color(0f, 0f, 0f, 1f);
+				blade.transform.localScale = new Vector3(1f, 0.3f, 1f);
 				if (j >= 2)
 				{
-					leg.transform.localRotation = Quaternion.Euler(0, 0, 90f);
+					blade.transform.localRotation = Quaternion.Euler(0, 0, 90f);
 				}
 			}
 			for (int i = 0; i < 2; i++)
@@ -1218,14 +1218,14 @@ namespace WelleLor
 		private void FireCannonball()
 		{
 			UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/TMechCannonballFire.prefab"));
-			GameObject THREE = UnityEngine.Object.Instantiate(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Cannonball.prefab"), arms.GetChild(4).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
-			THREE.transform.LookAt(bcbeam.hitPosition);
-			THREE.GetComponent<Rigidbody>().AddForce(THREE.transform.forward * harpoonforce, ForceMode.VelocityChange);
+			GameObject cannonball = UnityEngine.Object.Instantiate(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Cannonball.prefab"), arms.GetChild(4).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
+			cannonball.transform.LookAt(bcbeam.hitPosition);
+			cannonball.GetComponent<Rigidbody>().AddForce(cannonball.transform.forward * harpoonforce, ForceMode.VelocityChange);
 			// Treated as already bounced, with no bounces left, so it behaves as a single direct
 			// shot at triple damage.
-			THREE.GetComponent<Cannonball>().hasBounced = true;
-			THREE.GetComponent<Cannonball>().damage *= 3;
-			THREE.GetComponent<Cannonball>().maxBounces = 0;
+			cannonball.GetComponent<Cannonball>().hasBounced = true;
+			cannonball.GetComponent<Cannonball>().damage *= 3;
+			cannonball.GetComponent<Cannonball>().maxBounces = 0;
 			MonoSingleton<CameraController>.instance.CameraShake(1f);
 			harpoonshotdelay = 1f;
 		}
@@ -1233,8 +1233,8 @@ namespace WelleLor
 		private void FireLaser()
 		{
 			UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/sounds/lasershoot.prefab"));
-			GameObject LASER = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/laserproj.prefab"), arms.GetChild(2).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
-			LASER.transform.LookAt(bcbeam.hitPosition);
+			GameObject laser = UnityEngine.Object.Instantiate(FetchFromBundle<GameObject>("assets/formods/thundermechroomprefab/laserproj.prefab"), arms.GetChild(2).GetChild(0).position, MonoSingleton<CameraController>.instance.transform.rotation);
+			laser.transform.LookAt(bcbeam.hitPosition);
 			MonoSingleton<CameraController>.instance.CameraShake(1f);
 			harpoonshotdelay = 1f;
 		}
@@ -1432,9 +1432,9 @@ namespace WelleLor
 							// Impact effects spawn one capsule-height below the legs origin, which
 							// is roughly the foot level.
 							UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion Gutterman.prefab"), legs.transform.position + legs.transform.up * -legs.GetComponent<CapsuleCollider>().height, Quaternion.identity);
-							GameObject VG = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/PhysicalShockwaveHarmless.prefab"), legs.transform.position + legs.transform.up * -legs.GetComponent<CapsuleCollider>().height, Quaternion.identity);
-							VG.GetComponent<PhysicalShockwave>().maxSize = 50;
-							VG.GetComponent<PhysicalShockwave>().speed *= 2;
+							GameObject shockwave = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/PhysicalShockwaveHarmless.prefab"), legs.transform.position + legs.transform.up * -legs.GetComponent<CapsuleCollider>().height, Quaternion.identity);
+							shockwave.GetComponent<PhysicalShockwave>().maxSize = 50;
+							shockwave.GetComponent<PhysicalShockwave>().speed *= 2;
 							canboom = false;
 							UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Particles/Breaks/BreakParticleBig.prefab"), legs.transform.position + legs.transform.up * -legs.GetComponent<CapsuleCollider>().height, Quaternion.identity);
 							if (!inheli)
