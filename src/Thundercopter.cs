@@ -974,29 +974,29 @@ namespace WelleLor
 				if (bottombeamtype.Value == ThunderCopterBottomShotType.Hitscan)
 				{
 					Log("shot", 1);
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Revolver Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(vector3));
-					gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3;
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
+					GameObject beam = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Revolver Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(spread));
+					beam.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3;
 					shoottimer = 0.1f;
 					shoot2timer = 0.1f;
-					gameObject.AddComponent<AudioSource>();
-					gameObject.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Gutterman Beam.prefab").GetComponent<AudioSource>().clip;
-					gameObject.GetComponent<AudioSource>().volume /= 2;
-					gameObject.GetComponent<AudioSource>().pitch /= 2;
-					gameObject.GetComponent<AudioSource>().Play();
+					beam.AddComponent<AudioSource>();
+					beam.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Gutterman Beam.prefab").GetComponent<AudioSource>().clip;
+					beam.GetComponent<AudioSource>().volume /= 2;
+					beam.GetComponent<AudioSource>().pitch /= 2;
+					beam.GetComponent<AudioSource>().Play();
 					MonoSingleton<CameraController>.instance.CameraShake(0.1f);
 				}
 				if (bottombeamtype.Value == ThunderCopterBottomShotType.Rocket)
 				{
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * 3, MonoSingleton<CameraController>.instance.transform.rotation);
-					gameObject.transform.LookAt(bcbeam.hitPosition);
-					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
-					gameObject.GetComponent<Grenade>().rocketSpeed *= 2;
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
+					GameObject rocket = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * 3, MonoSingleton<CameraController>.instance.transform.rotation);
+					rocket.transform.LookAt(bcbeam.hitPosition);
+					rocket.transform.localRotation = rocket.transform.localRotation * Quaternion.Euler(spread);
+					rocket.GetComponent<Grenade>().rocketSpeed *= 2;
 					shoottimer = 0.67f;
 					shoot2timer = 0.67f;
 					MonoSingleton<CameraController>.instance.CameraShake(0.5f);
-					gameObject.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
+					rocket.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
 				}
 				canshoot2 = true;
 			}
@@ -1005,25 +1005,25 @@ namespace WelleLor
 				if (bottombeamtype.Value == ThunderCopterBottomShotType.Hitscan)
 				{
 					Log("shot", 1);
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Revolver Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(vector3));
-					gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3;
-					gameObject.AddComponent<AudioSource>();
-					gameObject.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Gutterman Beam.prefab").GetComponent<AudioSource>().clip;
-					gameObject.GetComponent<AudioSource>().volume /= 2;
-					gameObject.GetComponent<AudioSource>().pitch /= 2;
-					gameObject.GetComponent<AudioSource>().Play();
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
+					GameObject beam = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Revolver Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(spread));
+					beam.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3;
+					beam.AddComponent<AudioSource>();
+					beam.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Gutterman Beam.prefab").GetComponent<AudioSource>().clip;
+					beam.GetComponent<AudioSource>().volume /= 2;
+					beam.GetComponent<AudioSource>().pitch /= 2;
+					beam.GetComponent<AudioSource>().Play();
 					MonoSingleton<CameraController>.instance.CameraShake(0.1f);
 				}
 				if (bottombeamtype.Value == ThunderCopterBottomShotType.Rocket)
 				{
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation);
-					gameObject.transform.LookAt(bcbeam.hitPosition);
-					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
-					gameObject.GetComponent<Grenade>().rocketSpeed *= 2;
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
+					GameObject rocket = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation);
+					rocket.transform.LookAt(bcbeam.hitPosition);
+					rocket.transform.localRotation = rocket.transform.localRotation * Quaternion.Euler(spread);
+					rocket.GetComponent<Grenade>().rocketSpeed *= 2;
 					MonoSingleton<CameraController>.instance.CameraShake(0.5f);
-					gameObject.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
+					rocket.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
 				}
 				canshoot2 = false;
 			}
@@ -1041,12 +1041,12 @@ namespace WelleLor
 				Log("shot", 1);
 				for (int i = 0; i < 24; i++)
 				{
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Shotgun Projectile.prefab"), heli.transform.position + heli.transform.right * 3, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(vector3));
-					gameObject.transform.LookAt(bcbeam.hitPosition);
-					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
-					gameObject.GetComponent<Projectile>().maxSpeed *= 2;
-					gameObject.GetComponent<Projectile>().speed *= 2;
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5));
+					GameObject pellet = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Shotgun Projectile.prefab"), heli.transform.position + heli.transform.right * 3, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(spread));
+					pellet.transform.LookAt(bcbeam.hitPosition);
+					pellet.transform.localRotation = pellet.transform.localRotation * Quaternion.Euler(spread);
+					pellet.GetComponent<Projectile>().maxSpeed *= 2;
+					pellet.GetComponent<Projectile>().speed *= 2;
 				}
 				GameObject flash = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Particles/Flashes/ShotgunMuzzleFlash.prefab"), heli.transform.position + heli.transform.right * 3, MonoSingleton<CameraController>.instance.transform.rotation);
 				SetLayerRecursive(flash, "Outdoors");
@@ -1065,12 +1065,12 @@ namespace WelleLor
 				Log("shot", 1);
 				for (int i = 0; i < 24; i++)
 				{
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Shotgun Projectile.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(vector3));
-					gameObject.transform.LookAt(bcbeam.hitPosition);
-					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
-					gameObject.GetComponent<Projectile>().maxSpeed *= 2;
-					gameObject.GetComponent<Projectile>().speed *= 2;
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5));
+					GameObject pellet = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Shotgun Projectile.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation * Quaternion.Euler(spread));
+					pellet.transform.LookAt(bcbeam.hitPosition);
+					pellet.transform.localRotation = pellet.transform.localRotation * Quaternion.Euler(spread);
+					pellet.GetComponent<Projectile>().maxSpeed *= 2;
+					pellet.GetComponent<Projectile>().speed *= 2;
 				}
 				GameObject flash = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Particles/Flashes/ShotgunMuzzleFlash.prefab"), heli.transform.position + heli.transform.right * -3, MonoSingleton<CameraController>.instance.transform.rotation);
 				SetLayerRecursive(flash, "Outdoors");
@@ -1103,15 +1103,15 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
-						if (gameObject != null)
+						GameObject beam = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						if (beam != null)
 						{
-							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4;
-							gameObject.AddComponent<AudioSource>();
-							gameObject.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
-							gameObject.GetComponent<AudioSource>().volume /= 2;
-							gameObject.GetComponent<AudioSource>().pitch /= 2;
-							gameObject.GetComponent<AudioSource>().Play();
+							beam.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4;
+							beam.AddComponent<AudioSource>();
+							beam.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
+							beam.GetComponent<AudioSource>().volume /= 2;
+							beam.GetComponent<AudioSource>().pitch /= 2;
+							beam.GetComponent<AudioSource>().Play();
 						}
 					}
 				}
@@ -1119,29 +1119,29 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
-						if (gameObject != null)
+						GameObject beam = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						if (beam != null)
 						{
-							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4;
-							gameObject.AddComponent<AudioSource>();
-							gameObject.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
-							gameObject.GetComponent<AudioSource>().volume /= 6;
-							gameObject.GetComponent<AudioSource>().pitch /= 2;
-							gameObject.GetComponent<AudioSource>().Play();
+							beam.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4;
+							beam.AddComponent<AudioSource>();
+							beam.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
+							beam.GetComponent<AudioSource>().volume /= 6;
+							beam.GetComponent<AudioSource>().pitch /= 2;
+							beam.GetComponent<AudioSource>().Play();
 						}
 					}
 				}
 				if (topbeamtype.Value == ThunderCopterShotType.Rocket)
 				{
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4, MonoSingleton<CameraController>.instance.transform.rotation);
-					gameObject.transform.LookAt(bcbeam.hitPosition);
-					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
-					gameObject.GetComponent<Grenade>().rocketSpeed *= 2;
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
+					GameObject rocket = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * 3 + heli.transform.up * 4, MonoSingleton<CameraController>.instance.transform.rotation);
+					rocket.transform.LookAt(bcbeam.hitPosition);
+					rocket.transform.localRotation = rocket.transform.localRotation * Quaternion.Euler(spread);
+					rocket.GetComponent<Grenade>().rocketSpeed *= 2;
 					shoot3timer = 0.67f;
 					shoot4timer = 0.67f;
 					MonoSingleton<CameraController>.instance.CameraShake(0.5f);
-					gameObject.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
+					rocket.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
 				}
 				else
 				{
@@ -1156,15 +1156,15 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
-						if (gameObject != null)
+						GameObject beam = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam Malicious.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						if (beam != null)
 						{
-							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4;
-							gameObject.AddComponent<AudioSource>();
-							gameObject.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
-							gameObject.GetComponent<AudioSource>().volume /= 2;
-							gameObject.GetComponent<AudioSource>().pitch /= 2;
-							gameObject.GetComponent<AudioSource>().Play();
+							beam.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4;
+							beam.AddComponent<AudioSource>();
+							beam.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
+							beam.GetComponent<AudioSource>().volume /= 2;
+							beam.GetComponent<AudioSource>().pitch /= 2;
+							beam.GetComponent<AudioSource>().Play();
 						}
 					}
 				}
@@ -1172,27 +1172,27 @@ namespace WelleLor
 				{
 					for (int i = 0; i < 2; i++)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
-						if (gameObject != null)
+						GameObject beam = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Railcannon Beam.prefab"), MonoSingleton<CameraController>.instance.transform.position, MonoSingleton<CameraController>.instance.transform.rotation);
+						if (beam != null)
 						{
-							gameObject.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4;
-							gameObject.AddComponent<AudioSource>();
-							gameObject.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
-							gameObject.GetComponent<AudioSource>().volume /= 6;
-							gameObject.GetComponent<AudioSource>().pitch /= 2;
-							gameObject.GetComponent<AudioSource>().Play();
+							beam.GetComponent<RevolverBeam>().alternateStartPoint = heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4;
+							beam.AddComponent<AudioSource>();
+							beam.GetComponent<AudioSource>().clip = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Hitscan Beams/Turret Beam.prefab").GetComponent<AudioSource>().clip;
+							beam.GetComponent<AudioSource>().volume /= 6;
+							beam.GetComponent<AudioSource>().pitch /= 2;
+							beam.GetComponent<AudioSource>().Play();
 						}
 					}
 				}
 				if (topbeamtype.Value == ThunderCopterShotType.Rocket)
 				{
-					Vector3 vector3 = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4, MonoSingleton<CameraController>.instance.transform.rotation);
-					gameObject.transform.LookAt(bcbeam.hitPosition);
-					gameObject.transform.localRotation = gameObject.transform.localRotation * Quaternion.Euler(vector3);
-					gameObject.GetComponent<Grenade>().rocketSpeed *= 2;
+					Vector3 spread = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-4f, 4f), UnityEngine.Random.Range(-2f, 2f));
+					GameObject rocket = UnityEngine.Object.Instantiate<GameObject>(Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Rocket.prefab"), heli.transform.position + heli.transform.right * -3 + heli.transform.up * 4, MonoSingleton<CameraController>.instance.transform.rotation);
+					rocket.transform.LookAt(bcbeam.hitPosition);
+					rocket.transform.localRotation = rocket.transform.localRotation * Quaternion.Euler(spread);
+					rocket.GetComponent<Grenade>().rocketSpeed *= 2;
 					MonoSingleton<CameraController>.instance.CameraShake(0.5f);
-					gameObject.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
+					rocket.GetComponent<Grenade>().harmlessExplosion = Fetch<GameObject>("Assets/Prefabs/Attacks and Projectiles/Explosions/Explosion.prefab");
 				}
 				else
 				{
